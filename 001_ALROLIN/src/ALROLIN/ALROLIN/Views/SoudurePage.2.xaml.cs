@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+namespace ALROLIN.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class SoudurePage : ContentPage
+    {
+    }
+}

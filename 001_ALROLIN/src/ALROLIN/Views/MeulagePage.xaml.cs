@@ -1,0 +1,18 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ALROLIN.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MeulagePage : ContentPage
+    {
+        public MeulagePage()
+        {
+            InitializeComponent();
+        }
+        protected override bool OnBackButtonPressed()
+        {
+            return true;
+        }
+    }
+}

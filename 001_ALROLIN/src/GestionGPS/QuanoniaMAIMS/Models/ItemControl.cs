@@ -1,0 +1,9 @@
+namespace ALROLIN.Models
+{
+    public class ItemControl
+    {
+        public string FieldName { get; set; }
+
+        public string TextUser { get; set; }
+    }
+}
