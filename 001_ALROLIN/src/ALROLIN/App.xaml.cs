@@ -7,6 +7,7 @@ using Prism;
 using Prism.DryIoc;
 using Prism.Ioc;
 using SQLite;
+using Xamarin.Forms;
 
 namespace ALROLIN
 {
@@ -44,6 +45,14 @@ namespace ALROLIN
             }
             
             await NavigationService.NavigateAsync("NavigationPage/LoginPage");
+        }
+
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterForNavigation<NavigationPage>();
+            containerRegistry.RegisterForNavigation<LoginPage>();
+            containerRegistry.RegisterForNavigation<SoudurePage>();
+            containerRegistry.RegisterForNavigation<MeulagePage>();
         }
     }
 }

@@ -1,4 +1,4 @@
-using ALROLIN.Model;
+using ALROLIN.Models;
 using System;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms;

@@ -2,14 +2,13 @@ using System.Runtime.CompilerServices;
 
 using Prism.Commands;
 using Prism.Navigation;
-using Prism.Services;
 
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using WE = ALROLIN.Models.ALROLIN_Client;
-using ALROLIN.Pages;
+using ALROLIN.Views;
 
 namespace ALROLIN.UserControls
 {

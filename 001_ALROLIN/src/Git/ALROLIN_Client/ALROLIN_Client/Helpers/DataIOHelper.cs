@@ -1,6 +1,7 @@
 using ALROLIN.Interface;
 using ALROLIN.Models;
 using Newtonsoft.Json;
+using RestSharp;
 using SQLite;
 using System;
 using System.Collections.Generic;

@@ -1,9 +1,0 @@
-using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
-namespace ALROLIN.Views
-{
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class SoudurePage : ContentPage
-    {
-    }
-}

@@ -1,0 +1,9 @@
+using SQLite;
+
+namespace ALROLIN.Interface
+{
+    public interface ISQLite
+    {
+        SQLiteConnection GetConnection(string name);
+    }
+}

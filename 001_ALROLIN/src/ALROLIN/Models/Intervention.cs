@@ -1,0 +1,6 @@
+namespace ALROLIN.Models
+{
+    public class Intervention
+    {
+    }
+}
