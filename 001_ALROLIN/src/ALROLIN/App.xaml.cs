@@ -35,6 +35,7 @@ namespace ALROLIN
             }
 
             DataIOHelper.LoadTimestamps();
+            DataIOHelper.LoadConfig();
             if (DataIOHelper.check_connection())
             {
                 Task.Run(async () =>

@@ -15,8 +15,7 @@ namespace ALROLIN.Helpers
     {
         public SQLiteConnection GetConnection(string name)
         {
-            string folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            Directory.CreateDirectory(folder);
+            string folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
             return new SQLiteConnection(Path.Combine(folder, name + ".db3"));
         }
     }

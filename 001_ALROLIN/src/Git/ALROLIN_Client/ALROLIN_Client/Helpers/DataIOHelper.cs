@@ -181,6 +181,22 @@ namespace ALROLIN.Helpers
                 }
             }
         }
+        public static void LoadConfig()
+        {
+            String path = Path.Combine(ALROLIN_Client.datadir, ALROLIN_Client.FILE_CONFIG);
+            if (File.Exists(path))
+            {
+                String[] cfgtxt = File.ReadAllLines(path);
+
+                for (int i = 0; i < cfgtxt.Length; i += 1)
+                {
+                    if (cfgtxt[i].StartsWith(ALROLIN_Client.PROP_SERVER))
+                    {
+                        ALROLIN_Client.serverurl = cfgtxt[i].Substring(ALROLIN_Client.PROP_SERVER.Length).Trim();
+                    }
+                }
+            }
+        }
         public static void WriteTimestamps()
         {
             var writer = new StreamWriter(Path.Combine(ALROLIN_Client.datadir, PATH_FILE_TIMESTAMPS), false);

@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using ALROLIN.Models;
+using Microsoft.AspNetCore.Builder;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ALROLIN.Tests
+{
+    /// <summary>The server stand-in, in process on a free port, serving a copy of its data.</summary>
+    public sealed class Server : IDisposable
+    {
+        readonly WebApplication app;
+        public string Url { get; }
+        public string Data { get; } = TestApp.NewFolder();
+        public string Received { get; } = TestApp.NewFolder();
+
+        public Server()
+        {
+            foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data"), "*", SearchOption.AllDirectories))
+            {
+                var copy = Path.Combine(Data, Path.GetRelativePath(Path.Combine(AppContext.BaseDirectory, "data"), file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            app = AlrolinServer.Program.Create(new[] { "--urls", "http://127.0.0.1:0", "--data", Data, "--received", Received });
+            app.StartAsync().Wait();
+            Url = app.Urls.First() + "/";
+        }
+
+        public void Dispose() => app.StopAsync().Wait();
+    }
+
+    /// <summary>Starts the app as the example host does, in a fresh home whose config points at the server.</summary>
+    public static class TestApp
+    {
+        public static string Home { get; private set; }
+        public static string DataDir => Path.Combine(Home, ".config", "ALROLIN_Client");
+
+        public static string NewFolder()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "alrolin-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        public static App Start(string serverUrl, string home = null)
+        {
+            Home = home ?? NewFolder();
+            Environment.SetEnvironmentVariable("HOME", Home);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, ".config"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Home, ".local", "share"));
+            Directory.CreateDirectory(DataDir);
+            File.WriteAllText(Path.Combine(DataDir, ALROLIN_Client.FILE_CONFIG), ALROLIN_Client.PROP_SERVER + serverUrl + "\n");
+            // a new process: the app's statics start over
+            ALROLIN_Client.tstampusers = ALROLIN_Client.tstampchantiers = ALROLIN_Client.tstampimages = 0;
+            ALROLIN_Client.user_id = -1;
+            App.status = false;
+            Page.AlertAnswers.Clear();
+            return new App(null);
+        }
+
+        public static Page CurrentPage => ((NavigationPage)Application.Current.MainPage).CurrentPage;
+
+        public static T ViewModel<T>() => (T)CurrentPage.BindingContext;
+
+        public static void WaitFor(Func<bool> condition, string what)
+        {
+            var limit = DateTime.UtcNow.AddSeconds(15);
+            while (!condition() && DateTime.UtcNow < limit) Thread.Sleep(50);
+            Assert.True(condition(), "timed out waiting for " + what);
+        }
+    }
+}
