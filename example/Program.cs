@@ -109,7 +109,8 @@ namespace ALROLIN.Example
                 case string s: return s;
                 case byte[] bytes: return $"({bytes.Length} octets)";
                 case IEnumerable items:
-                    return string.Join(Environment.NewLine, items.Cast<object>().Select((item, i) => $"[{i}] {Show(item)}"));
+                    var lines = items.Cast<object>().Select((item, i) => $"[{i}] {Show(item)}").ToList();
+                    return lines.Count == 0 ? "(vide)" : string.Join(Environment.NewLine, lines);
             }
             var type = value.GetType();
             if (type.IsPrimitive || type == typeof(DateTime) || type.GetMethod("ToString", Type.EmptyTypes).DeclaringType != typeof(object))

@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using ALROLIN.Models;
+using ALROLIN.ViewModels;
+using ALROLIN.Views;
 using Microsoft.AspNetCore.Builder;
 using Xamarin.Forms;
 using Xunit;
@@ -39,6 +41,7 @@ namespace ALROLIN.Tests
     public static class TestApp
     {
         public static string Home { get; private set; }
+        public static StringWriter Output { get; private set; }
         public static string DataDir => Path.Combine(Home, ".config", "ALROLIN_Client");
 
         public static string NewFolder()
@@ -61,7 +64,21 @@ namespace ALROLIN.Tests
             ALROLIN_Client.user_id = -1;
             App.status = false;
             Page.AlertAnswers.Clear();
+            Output = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(Output));
             return new App(null);
+        }
+
+        /// <summary>Starts the app and logs in as the server's first user: the main page.</summary>
+        public static MainPageViewModel LogIn(Server server)
+        {
+            Start(server.Url);
+            var login = ViewModel<LoginPageViewModel>();
+            login.Email = "jean.dupont@alrolin.example";
+            login.Password = "soudure2026";
+            login.Login.Execute();
+            WaitFor(() => CurrentPage is MainPage, "the main page");
+            return ViewModel<MainPageViewModel>();
         }
 
         public static Page CurrentPage => ((NavigationPage)Application.Current.MainPage).CurrentPage;

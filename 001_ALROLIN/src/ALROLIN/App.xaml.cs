@@ -52,6 +52,7 @@ namespace ALROLIN
         {
             containerRegistry.RegisterForNavigation<NavigationPage>();
             containerRegistry.RegisterForNavigation<LoginPage>();
+            containerRegistry.RegisterForNavigation<MainPage>();
             containerRegistry.RegisterForNavigation<SoudurePage>();
             containerRegistry.RegisterForNavigation<MeulagePage>();
         }

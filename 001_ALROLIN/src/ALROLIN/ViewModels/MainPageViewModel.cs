@@ -407,6 +407,7 @@ namespace ALROLIN.ViewModels
 										,
 									DateSent = FormatDateSent(soudure.Flag_sent, soudure.Date_sent_ticks)
 										, Loc_pk = soudure.Loc_pk
+										, ViewItemMeulage = true
 
 								};
 								itemsL.Add(it);
