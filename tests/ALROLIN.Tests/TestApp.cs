@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using ALROLIN.Models;
 using ALROLIN.ViewModels;
@@ -8,6 +9,7 @@ using ALROLIN.Views;
 using Microsoft.AspNetCore.Builder;
 using Xamarin.Forms;
 using Xunit;
+using ZXing;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -64,6 +66,8 @@ namespace ALROLIN.Tests
             ALROLIN_Client.user_id = -1;
             App.status = false;
             Page.AlertAnswers.Clear();
+            Environment.SetEnvironmentVariable("ALROLIN_SCAN", null);
+            Environment.SetEnvironmentVariable("ALROLIN_PHOTO", null);
             Output = new StringWriter();
             Console.SetOut(TextWriter.Synchronized(Output));
             return new App(null);
@@ -84,6 +88,28 @@ namespace ALROLIN.Tests
         public static Page CurrentPage => ((NavigationPage)Application.Current.MainPage).CurrentPage;
 
         public static T ViewModel<T>() => (T)CurrentPage.BindingContext;
+
+        /// <summary>Runs what opens a form, then waits until its view model has loaded it.</summary>
+        public static T Open<T>(Action open) where T : ViewModelBase
+        {
+            open();
+            WaitFor(() => CurrentPage.BindingContext is T form && form.Title != null, typeof(T).Name);
+            return (T)CurrentPage.BindingContext;
+        }
+
+        /// <summary>A camera frame (binary PGM) showing that code.</summary>
+        public static string Frame(BarcodeFormat format, string text)
+        {
+            var matrix = new MultiFormatWriter().encode(text, format, 160, 160);
+            int pad = 20, width = matrix.Width + 2 * pad, height = matrix.Height + 2 * pad;
+            var path = Path.Combine(NewFolder(), "frame.pgm");
+            using var file = File.Create(path);
+            file.Write(Encoding.ASCII.GetBytes($"P5\n{width} {height}\n255\n"));
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                    file.WriteByte(x >= pad && y >= pad && x < pad + matrix.Width && y < pad + matrix.Height && matrix[x - pad, y - pad] ? (byte)0 : (byte)255);
+            return path;
+        }
 
         public static void WaitFor(Func<bool> condition, string what)
         {

@@ -20,7 +20,7 @@ namespace ALROLIN.Tests
         public void Every_binding_of_each_page_names_a_member_of_its_view_model()
         {
             var errors = new List<string>();
-            foreach (var page in new[] { typeof(LoginPage), typeof(MainPage) })
+            foreach (var page in new[] { typeof(LoginPage), typeof(MainPage), typeof(SoudurePage), typeof(MeulagePage) })
             {
                 var viewModel = page.Assembly.GetType(page.FullName.Replace(".Views.", ".ViewModels.") + "ViewModel");
                 Check(Xaml(page).Root, viewModel, viewModel, null, page.Name, errors);

@@ -186,7 +186,7 @@ namespace ALROLIN.ViewModels
                 {
 
                     // Création d'un Nouveau Meulage
-                    Meulage = new MeulageSQL { uuid = Guid.NewGuid().ToString() };
+                    Meulage = new MeulageSQL { uuid = Guid.NewGuid().ToString(), Date_meulage = DateTime.Now };
 
                     if (parameters.ContainsKey("curindexSoudure"))
                     {

@@ -213,7 +213,7 @@ namespace ALROLIN.ViewModels
                 if (curindex < 0)
                 {
                     // Création d'une Nouvelle Soudure
-                    Soudure = new SoudureSQL { uuid = Guid.NewGuid().ToString() };
+                    Soudure = new SoudureSQL { uuid = Guid.NewGuid().ToString(), Date_soudure = DateTime.Now };
                     Soudure.Mode_soudage = parameters.GetValue<string>("mode_soudage");
                     Soudure.User_id = ALROLIN_Client.user_id;
                     Soudure.User_name = ALROLIN_Client.user_name;
@@ -221,7 +221,7 @@ namespace ALROLIN.ViewModels
                     if (Soudure.Mode_soudage == "SA")
                     {
                         string dma = parameters.GetValue<string>("datamatrix");
-                        if (dma != "")
+                        if (!String.IsNullOrEmpty(dma))
                         {
                             IdentificationCharge = App.DecodeDataMatrix.DecryptDataMatrix(dma);
                             Soudure.Charge = dma;
