@@ -353,6 +353,7 @@ namespace ALROLIN.Helpers
             RestSharp.RestClient client = new RestSharp.RestClient(serverurl);
             client.Authenticator = new RestSharp.Authenticators.HttpBasicAuthenticator(ALROLIN_Client.Get_CurrentUser().EMail, ALROLIN_Client.Get_CurrentUser().encrypted_password);
             RestSharp.RestRequest request = new RestSharp.RestRequest(serverurl, RestSharp.Method.Post);
+            request.AlwaysMultipartFormData = true;
             String Aspect = "";
             if (soudure.Aspect_conforme)
                 Aspect = "1";
@@ -510,6 +511,7 @@ namespace ALROLIN.Helpers
             String serverurl = ALROLIN_Client.serverurl + "meulages.json";
             RestSharp.RestClient client = new RestSharp.RestClient(serverurl);
             RestSharp.RestRequest request = new RestSharp.RestRequest(serverurl, RestSharp.Method.Post);
+            request.AlwaysMultipartFormData = true;
             byte[] PhotoData = get_photo(meulage.uuid);
             request.AddParameter("meulage[date]", meulage.Date, true);
             request.AddParameter("meulage[defaut]", meulage.Defaut, true);
