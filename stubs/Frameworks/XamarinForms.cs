@@ -43,16 +43,7 @@ namespace Xamarin.Forms
 
     public class ContentView : View { }
 
-    public class TextChangedEventArgs : EventArgs
-    {
-        public TextChangedEventArgs(string oldTextValue, string newTextValue)
-        {
-            OldTextValue = oldTextValue;
-            NewTextValue = newTextValue;
-        }
-        public string OldTextValue { get; }
-        public string NewTextValue { get; }
-    }
+    public class TextChangedEventArgs : EventArgs { }
 
     public class Editor : View
     {
@@ -63,9 +54,9 @@ namespace Xamarin.Forms
             get => text;
             set
             {
-                var old = text;
+                if (text == value) return;
                 text = value;
-                if (old != value) TextChanged?.Invoke(this, new TextChangedEventArgs(old, value));
+                TextChanged?.Invoke(this, new TextChangedEventArgs());
             }
         }
     }
@@ -234,10 +225,6 @@ namespace Xamarin.Forms.Xaml
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly | AttributeTargets.Module)]
     public class XamlCompilationAttribute : Attribute
     {
-        public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions)
-        {
-            XamlCompilationOptions = xamlCompilationOptions;
-        }
-        public XamlCompilationOptions XamlCompilationOptions { get; set; }
+        public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) { }
     }
 }
