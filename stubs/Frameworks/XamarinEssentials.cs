@@ -33,13 +33,13 @@ namespace Xamarin.Essentials
 
     public class FileResult
     {
+        readonly string path;
+
         public FileResult(string fullPath)
         {
-            FullPath = fullPath;
+            path = fullPath;
         }
 
-        public string FullPath { get; }
-
-        public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
+        public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(path));
     }
 }
