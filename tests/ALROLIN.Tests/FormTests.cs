@@ -14,7 +14,7 @@ namespace ALROLIN.Tests
     public class FormTests
     {
         static readonly string Charge = IdentificationProduitTests.Label();
-        static readonly string Moule = "\u001d0103700987654321" + "11251020" + "10MO77" + "21B442" + "\u001d240MP60E1A2" + "\u001d422250";
+        static readonly string Moule = "\u001d0103700987654321" + "11251020" + "10MO77" + "\u001d21B442" + "\u001d240MP60E1A2" + "\u001d422250";
 
         /// <summary>What a welder enters on any weld form.</summary>
         static void Fill(SoudurePageViewModel form)

@@ -8,7 +8,7 @@ namespace ALROLIN.Tests
         const char GS = '\u001d';
 
         public static string Label(string gtinAI = "01") =>
-            GS + gtinAI + "03700123456789" + "11" + "240115" + "10" + "LOT42A" + "21" + "S001"
+            GS + gtinAI + "03700123456789" + "11" + "240115" + "10" + "LOT42A" + GS + "21" + "S001"
             + GS + "240" + "AB123456" + GS + "422" + "250";
 
         [Fact]

@@ -83,7 +83,7 @@ namespace ALROLIN.Models
 
                 if (data.Substring(25, 2) == AI_BatchLot)
                 {
-                    itemIdentificationProduit.BatchLot = data.Substring(27, data.Length-52);
+                    itemIdentificationProduit.BatchLot = data.Substring(27, data.Length-53);
                     cpt++;
                 }
 
