@@ -39,7 +39,7 @@ namespace AlrolinServer
         static string UpdatedAt(params string[] files) =>
             files.Max(f => new DateTimeOffset(File.GetLastWriteTimeUtc(f)).ToUnixTimeSeconds()).ToString();
 
-        /// <summary>Basic credentials: the e-mail and the encrypted_password of a user.</summary>
+        /// <summary>Basic credentials: the e-mail and the password of a user, checked against its encrypted_password.</summary>
         static bool KnownUser(HttpRequest request, string data)
         {
             var header = request.Headers.Authorization.ToString();
@@ -48,7 +48,7 @@ namespace AlrolinServer
             using var users = JsonDocument.Parse(File.ReadAllText(Path.Combine(data, "users.json")));
             return credentials.Length == 2 && users.RootElement.EnumerateArray().Any(u =>
                 u.GetProperty("email").GetString() == credentials[0]
-                && u.GetProperty("encrypted_password").GetString() == credentials[1]);
+                && BCrypt.Net.BCrypt.Verify(credentials[1], u.GetProperty("encrypted_password").GetString()));
         }
 
         static readonly object Lock = new object();

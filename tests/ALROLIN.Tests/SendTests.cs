@@ -52,9 +52,7 @@ namespace ALROLIN.Tests
         {
             using var server = new Server();
             var main = TestApp.LogIn(server);
-            var user = ALROLIN_Client.Get_CurrentUser();
-            user.encrypted_password = "$2a$10$ancienmotdepasse";
-            ALROLIN_Client.db.Update(user);
+            ALROLIN_Client.userpassword = "ancienmotdepasse";
             ALROLIN_Client.db.Insert(new SoudureSQL { uuid = "s1", Mode_soudage = "SE", Par_chantier = "C101", User_id = 1 });
 
             main.SendSoudureMoulage.Execute();

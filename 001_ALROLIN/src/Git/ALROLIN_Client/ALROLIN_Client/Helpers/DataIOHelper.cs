@@ -351,7 +351,7 @@ namespace ALROLIN.Helpers
             byte[] PhotoData = get_photo(soudure.uuid);
             String serverurl = ALROLIN_Client.serverurl + "soudures.json";
             RestSharp.RestClient client = new RestSharp.RestClient(serverurl);
-            client.Authenticator = new RestSharp.Authenticators.HttpBasicAuthenticator(ALROLIN_Client.Get_CurrentUser().EMail, ALROLIN_Client.Get_CurrentUser().encrypted_password);
+            client.Authenticator = new RestSharp.Authenticators.HttpBasicAuthenticator(ALROLIN_Client.Get_CurrentUser().EMail, ALROLIN_Client.userpassword);
             RestSharp.RestRequest request = new RestSharp.RestRequest(serverurl, RestSharp.Method.Post);
             request.AlwaysMultipartFormData = true;
             String Aspect = "";
