@@ -165,6 +165,7 @@ namespace ALROLIN.Tests
             Assert.Equal(saOnly, sa.Intersect(saOnly));
             Assert.Empty(se.Intersect(saOnly));
             Assert.DoesNotContain("NumSE", sa);
+            Assert.Equal(("", "OK"), (new SoudureSQL().ConformeIsValid, new SoudureSQL { Aspect_nonconforme = true }.ConformeIsValid));
 
             var meulageSe = Missing(new MeulageSQL { Mode_soudage = "SE" }.FormulaireIsValid());
             var meulageSa = Missing(new MeulageSQL { Mode_soudage = "SA" }.FormulaireIsValid());

@@ -391,7 +391,7 @@ namespace ALROLIN.Models
                 SoudureSQL s = r.First();
                 LinkSoudure = true;
                 NumSE = s.NumSE;
-                par_chantier_id = s.Par_chantier_id;
+                Par_chantier_id = s.Par_chantier_id;
                 Par_chantier =s.Par_chantier;
                 Loc_voie = s.Loc_voie;
                 Loc_pk = s.Loc_pk;
@@ -558,7 +558,7 @@ namespace ALROLIN.Models
                 RaisePropertyChanged("Trace_longueur_meulage");
             }
 
-            if (Geometrie_conforme == false && Geometrie_nonconforme == false)
+            if (Geometrie_conforme == Geometrie_nonconforme)
             {
                 listError.Add(new ItemControl { FieldName = "GeometrieIsValid", TextUser = "Conformité géométrie" });
                 RaisePropertyChanged("GeometrieIsValid");
@@ -570,7 +570,7 @@ namespace ALROLIN.Models
                 RaisePropertyChanged("Obs");
             }
 
-            if (Etat_annule == false && Etat_fait == false)
+            if (Etat_annule == Etat_fait)
             {
                 listError.Add(new ItemControl { FieldName = "ReleaseCancelIsValid", TextUser = "Etat" });
                 RaisePropertyChanged("ReleaseCancelIsValid");

@@ -483,11 +483,11 @@ namespace ALROLIN.Models
             {
                 if (Aspect_conforme || Aspect_nonconforme || Aspect_defectueuse)
                 {
-                    return "";
+                    return "OK";
                 }
                 else
                 {
-                    return "OK";
+                    return "";
                 }
             }
         }
@@ -704,7 +704,7 @@ namespace ALROLIN.Models
             }
 
 
-            if ((!Etat_annule && !Etat_fait))
+            if (Etat_annule == Etat_fait)
             {
                 itemControlList.Add(new ItemControl { FieldName = "ReleaseCancelIsValid", TextUser = "Etat" });
                 RaisePropertyChanged("ReleaseCancelIsValid");
