@@ -29,7 +29,7 @@ namespace ALROLIN.Tests
         }
 
         [Fact]
-        public void Start_without_server_still_reaches_the_login_page_with_status_false()
+        public void Start_without_server_or_with_an_error_page_for_the_users_still_reaches_the_login_page_with_status_false()
         {
             string url;
             using (var server = new Server()) url = server.Url;
@@ -38,6 +38,12 @@ namespace ALROLIN.Tests
             Assert.IsType<LoginPage>(TestApp.CurrentPage);
             Assert.False(App.status);
             Assert.Equal(0, ALROLIN_Client.db.Table<UserSQL>().Count());
+
+            using var failing = new Server();
+            File.WriteAllText(Path.Combine(failing.Data, "users.json"), "<html><body>Erreur</body></html>");
+            TestApp.Start(failing.Url);
+            Assert.IsType<LoginPage>(TestApp.CurrentPage);
+            Assert.False(App.status);
         }
 
         [Fact]

@@ -52,6 +52,7 @@ namespace ALROLIN.Helpers
                     return true;
                 }
             }
+            response.Close();
             return false;
         }
 

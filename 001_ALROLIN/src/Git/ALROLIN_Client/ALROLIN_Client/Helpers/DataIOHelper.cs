@@ -100,12 +100,12 @@ namespace ALROLIN.Helpers
         }
         public static int get_new_id_Soudure()
         {
-            return ALROLIN_Client.db.Table<SoudureSQL>().Select(x => x.Id).Max() + 1;
+            return ALROLIN_Client.db.Table<SoudureSQL>().Select(x => x.Id).DefaultIfEmpty().Max() + 1;
         }
 
         public static int get_new_id_Meulage()
         {
-            return ALROLIN_Client.db.Table<MeulageSQL>().Select(x => x.Id).Max() + 1;
+            return ALROLIN_Client.db.Table<MeulageSQL>().Select(x => x.Id).DefaultIfEmpty().Max() + 1;
         }
         public static void SetDataDirectory()
         {
@@ -298,11 +298,26 @@ namespace ALROLIN.Helpers
 
         public async static Task<Boolean> ReadInetDataUsersAsync()
         {
-            var client = new HttpClient();
-            var uri = CreateUrl("users/index2json", ID_ALL);
-            var response = await client.GetAsync(uri);
-            var jsonresp = await response.Content.ReadAsStringAsync();
-            List<User> usersinet = JsonConvert.DeserializeObject<List<User>>(jsonresp);
+            String jsonresp;
+            using (var client = new HttpClient())
+            {
+                var uri = CreateUrl("users/index2json", ID_ALL);
+                var response = await client.GetAsync(uri);
+                if (!response.IsSuccessStatusCode)
+                    return false;
+                jsonresp = await response.Content.ReadAsStringAsync();
+            }
+            List<User> usersinet;
+            try
+            {
+                usersinet = JsonConvert.DeserializeObject<List<User>>(jsonresp);
+            }
+            catch (JsonException)
+            {
+                return false;
+            }
+            if (usersinet == null)
+                return false;
             foreach (User user in usersinet)
             {
                 ALROLIN_Client.db.InsertOrReplace(new UserSQL
@@ -320,16 +335,31 @@ namespace ALROLIN.Helpers
 
         public async static Task<Boolean> ReadInetDataChantiersAsync()
         {
-            var client = new HttpClient();
-            var uri = CreateUrl("chantiers/index2json", ID_ALL);
-            var response = await client.GetAsync(uri);
-            var jsonresp = await response.Content.ReadAsStringAsync();
+            String jsonresp;
+            using (var client = new HttpClient())
+            {
+                var uri = CreateUrl("chantiers/index2json", ID_ALL);
+                var response = await client.GetAsync(uri);
+                if (!response.IsSuccessStatusCode)
+                    return false;
+                jsonresp = await response.Content.ReadAsStringAsync();
+            }
             JsonSerializerSettings jsets = new JsonSerializerSettings
             {
                 NullValueHandling = NullValueHandling.Ignore,
                 MissingMemberHandling = MissingMemberHandling.Ignore
             };
-            List<Chantier> chantiersinet = JsonConvert.DeserializeObject<List<Chantier>>(jsonresp, jsets);
+            List<Chantier> chantiersinet;
+            try
+            {
+                chantiersinet = JsonConvert.DeserializeObject<List<Chantier>>(jsonresp, jsets);
+            }
+            catch (JsonException)
+            {
+                return false;
+            }
+            if (chantiersinet == null)
+                return false;
             foreach (Chantier chantier in chantiersinet)
             {
                 ALROLIN_Client.db.InsertOrReplace(new ChantierSQL
@@ -431,51 +461,51 @@ namespace ALROLIN.Helpers
             try
             {
                 String result = "soudure[aspect]=" + (soudure.Aspect_conforme ? "1" : "0") +
-                        "&soudure[charge]=" + soudure.Charge +
+                        "&soudure[charge]=" + WebUtility.UrlEncode(soudure.Charge) +
                         "&soudure[date]=" + String.Format("{0:D4}-{1:D2}-{2:D2}", soudure.Date_soudure.Year, soudure.Date_soudure.Month, soudure.Date_soudure.Day) +
                         "&soudure[journuit]=" + (soudure.Etatjournuit ? "1" : "0") +
-                        "&soudure[horaire_debut]=" + soudure.Horaire_debut +
-                        "&soudure[horaire_fin]=" + soudure.Horaire_fin +
-                        "&soudure[heurepriseposte]=" + soudure.Heurepriseposte +
-                        "&soudure[defaut]=" + (soudure.Defaut == "Aucun" ? "" : soudure.Defaut) +
-                        "&soudure[identification_soudure]=" + soudure.Identification_soudure +
-                        "&soudure[lacune]=" + soudure.Lacune +
+                        "&soudure[horaire_debut]=" + WebUtility.UrlEncode(soudure.Horaire_debut) +
+                        "&soudure[horaire_fin]=" + WebUtility.UrlEncode(soudure.Horaire_fin) +
+                        "&soudure[heurepriseposte]=" + WebUtility.UrlEncode(soudure.Heurepriseposte) +
+                        "&soudure[defaut]=" + WebUtility.UrlEncode(soudure.Defaut == "Aucun" ? "" : soudure.Defaut) +
+                        "&soudure[identification_soudure]=" + WebUtility.UrlEncode(soudure.Identification_soudure) +
+                        "&soudure[lacune]=" + WebUtility.UrlEncode(soudure.Lacune) +
                         "&soudure[meteo_gel]=" + soudure.Meteo_gel.ToString().ToLower() +
                         "&soudure[meteo_neige]=" + soudure.Meteo_neige.ToString().ToLower() +
                         "&soudure[meteo_nuages]=" + soudure.Meteo_nuages.ToString().ToLower() +
                         "&soudure[meteo_pluie]=" + soudure.Meteo_pluie.ToString().ToLower() +
                         "&soudure[meteo_soleil]=" + soudure.Meteo_soleil.ToString().ToLower() +
-                        "&soudure[moule]=" + soudure.Moule +
-                        "&soudure[nuance]=" + soudure.Nuance +
-                        "&soudure[obs]=" + soudure.Obs +
-                        "&soudure[procede]=" + (soudure.Procede == null ? "" : soudure.Procede) +
-                        "&soudure[profil]=" + soudure.Profil +
+                        "&soudure[moule]=" + WebUtility.UrlEncode(soudure.Moule) +
+                        "&soudure[nuance]=" + WebUtility.UrlEncode(soudure.Nuance) +
+                        "&soudure[obs]=" + WebUtility.UrlEncode(soudure.Obs) +
+                        "&soudure[procede]=" + WebUtility.UrlEncode(soudure.Procede == null ? "" : soudure.Procede) +
+                        "&soudure[profil]=" + WebUtility.UrlEncode(soudure.Profil) +
                         "&soudure[temperature]=" + soudure.TemperatureAmbiante.ToString() +
                         "&soudure[temperature_rail]=" + soudure.TemperatureRail.ToString() +
-                        "&soudure[trait]=" + soudure.Trait +
-                        "&soudure[type_soudure]=" + soudure.Type_soudure +
+                        "&soudure[trait]=" + WebUtility.UrlEncode(soudure.Trait) +
+                        "&soudure[type_soudure]=" + WebUtility.UrlEncode(soudure.Type_soudure) +
                         "&soudure[user_id]=" + soudure.User_id.ToString() +
                         "&soudure[verin]=" + soudure.Verin.ToString().ToLower() +
-                        "&soudure[mode_soudage]=" + soudure.Mode_soudage +
-                        "&soudure[procede_soudage]=" + soudure.Procede_soudage +
+                        "&soudure[mode_soudage]=" + WebUtility.UrlEncode(soudure.Mode_soudage) +
+                        "&soudure[procede_soudage]=" + WebUtility.UrlEncode(soudure.Procede_soudage) +
                         "&soudure[etat]=" + (soudure.Etat_fait ? "fait" : "annulé") +
-                        "&soudure[num_se]=" + (soudure.NumSE == null ? "" : soudure.NumSE.ToString()) +
+                        "&soudure[num_se]=" + WebUtility.UrlEncode(soudure.NumSE == null ? "" : soudure.NumSE.ToString()) +
                         "&soudure[presse]=" + soudure.Presse.ToString().ToLower() +
-                        "&soudure[trait_apres]=" + (soudure.TraitApres == null ? "" : soudure.TraitApres.ToString()) +
-                        "&soudure[usure]=" + (soudure.Usure == null ? "" : soudure.Usure.ToString()) +
-                        "&soudure[equerrage_about_1]=" + soudure.Equerrage_About_1.ToString() +
-                        "&soudure[equerrage_about_2]=" + soudure.Equerrage_About_2.ToString() +
-                        "&soudure[profil_about_1]=" + soudure.Profil_About_1.ToString() +
-                        "&soudure[profil_about_2]=" + soudure.Profil_About_2.ToString() +
-                        "&soudure[nuance_about_1]=" + soudure.Nuance_About_1.ToString() +
-                        "&soudure[nuance_about_2]=" + soudure.Nuance_About_2.ToString() +
+                        "&soudure[trait_apres]=" + WebUtility.UrlEncode(soudure.TraitApres == null ? "" : soudure.TraitApres.ToString()) +
+                        "&soudure[usure]=" + WebUtility.UrlEncode(soudure.Usure == null ? "" : soudure.Usure.ToString()) +
+                        "&soudure[equerrage_about_1]=" + WebUtility.UrlEncode(soudure.Equerrage_About_1.ToString()) +
+                        "&soudure[equerrage_about_2]=" + WebUtility.UrlEncode(soudure.Equerrage_About_2.ToString()) +
+                        "&soudure[profil_about_1]=" + WebUtility.UrlEncode(soudure.Profil_About_1.ToString()) +
+                        "&soudure[profil_about_2]=" + WebUtility.UrlEncode(soudure.Profil_About_2.ToString()) +
+                        "&soudure[nuance_about_1]=" + WebUtility.UrlEncode(soudure.Nuance_About_1.ToString()) +
+                        "&soudure[nuance_about_2]=" + WebUtility.UrlEncode(soudure.Nuance_About_2.ToString()) +
                         "&intervention_id=" + soudure.Par_intervention_id.ToString() +
                         "&chantier_id=" + soudure.Par_chantier_id.ToString() +
-                        "&ligne=" + soudure.Loc_ligne +
-                        "&numligne=" + soudure.Loc_numligne +
-                        "&voie=" + soudure.Loc_voie +
-                        "&file=" + soudure.Loc_file +
-                        "&pk=" + soudure.Loc_pk;
+                        "&ligne=" + WebUtility.UrlEncode(soudure.Loc_ligne) +
+                        "&numligne=" + WebUtility.UrlEncode(soudure.Loc_numligne) +
+                        "&voie=" + WebUtility.UrlEncode(soudure.Loc_voie) +
+                        "&file=" + WebUtility.UrlEncode(soudure.Loc_file) +
+                        "&pk=" + WebUtility.UrlEncode(soudure.Loc_pk);
                 Byte[] sdata = Encoding.UTF8.GetBytes(result);
                 try
                 {
@@ -571,25 +601,25 @@ namespace ALROLIN.Helpers
         {
             try
             {
-                String result = "meulage[date]=" + meulage.Date +
-                        "&meulage[defaut]=" + meulage.Defaut +
+                String result = "meulage[date]=" + WebUtility.UrlEncode(meulage.Date) +
+                        "&meulage[defaut]=" + WebUtility.UrlEncode(meulage.Defaut) +
                         "&meulage[geometrie]=" + meulage.Geometrie.ToString() +
                         "&meulage[journuit]=" + (meulage.Etatjournuit ? "1" : "0") +
-                        "&meulage[horaire_debut]=" + meulage.Horaire_debut +
-                        "&meulage[horaire_fin]=" + meulage.Horaire_fin +
-                        "&meulage[heurepriseposte]=" + meulage.Heurepriseposte +
-                        "&meulage[identification_soudure]=" + meulage.Identification_soudure +
-                        "&meulage[obs]=" + meulage.Obs +
-                        "&meulage[profil_creux]=" + meulage.Profil_creux +
-                        "&meulage[profil_e1]=" + meulage.Profil_e1 +
-                        "&meulage[profil_e2]=" + meulage.Profil_e2 +
-                        "&meulage[profil_longueur_meulage]=" + meulage.Profil_longueur_meulage +
-                        (int.Parse(meulage.Profil_pointu) >= 0 ? "&meulage[profil_pointu]=" + meulage.Profil_pointu : "") +
-                        "&meulage[trace_entrante]=" + meulage.Trace_entrante +
-                        "&meulage[trace_longueur_meulage]=" + meulage.Trace_longueur_meulage +
-                        "&meulage[trace_sortante]=" + meulage.Trace_sortante +
-                        "&meulage[mode_soudage]=" + meulage.Mode_soudage +
-                        "&meulage[procede_soudage]=" + meulage.Procede_soudage +
+                        "&meulage[horaire_debut]=" + WebUtility.UrlEncode(meulage.Horaire_debut) +
+                        "&meulage[horaire_fin]=" + WebUtility.UrlEncode(meulage.Horaire_fin) +
+                        "&meulage[heurepriseposte]=" + WebUtility.UrlEncode(meulage.Heurepriseposte) +
+                        "&meulage[identification_soudure]=" + WebUtility.UrlEncode(meulage.Identification_soudure) +
+                        "&meulage[obs]=" + WebUtility.UrlEncode(meulage.Obs) +
+                        "&meulage[profil_creux]=" + WebUtility.UrlEncode(meulage.Profil_creux) +
+                        "&meulage[profil_e1]=" + WebUtility.UrlEncode(meulage.Profil_e1) +
+                        "&meulage[profil_e2]=" + WebUtility.UrlEncode(meulage.Profil_e2) +
+                        "&meulage[profil_longueur_meulage]=" + WebUtility.UrlEncode(meulage.Profil_longueur_meulage) +
+                        (int.Parse(meulage.Profil_pointu) >= 0 ? "&meulage[profil_pointu]=" + WebUtility.UrlEncode(meulage.Profil_pointu) : "") +
+                        "&meulage[trace_entrante]=" + WebUtility.UrlEncode(meulage.Trace_entrante) +
+                        "&meulage[trace_longueur_meulage]=" + WebUtility.UrlEncode(meulage.Trace_longueur_meulage) +
+                        "&meulage[trace_sortante]=" + WebUtility.UrlEncode(meulage.Trace_sortante) +
+                        "&meulage[mode_soudage]=" + WebUtility.UrlEncode(meulage.Mode_soudage) +
+                        "&meulage[procede_soudage]=" + WebUtility.UrlEncode(meulage.Procede_soudage) +
                         "&meulage[etat]=" + (meulage.Etat_fait ? "fait" : "annulé") +
                         "&meulage[presse]=" + meulage.Presse.ToString().ToLower() +
                         "&meulage[user_id]=" + meulage.User_id.ToString() +
@@ -601,11 +631,11 @@ namespace ALROLIN.Helpers
                         "&meulage[temperature]=" + meulage.TemperatureAmbiante.ToString() +
                         "&intervention_id=" + meulage.Par_intervention_id.ToString() +
                         "&chantier_id=" + meulage.Par_chantier_id.ToString() +
-                        "&ligne=" + meulage.Loc_ligne +
-                        "&numligne=" + meulage.Loc_numligne +
-                        "&voie=" + meulage.Loc_voie +
-                        "&file=" + meulage.Loc_file +
-                        "&pk=" + meulage.Loc_pk;
+                        "&ligne=" + WebUtility.UrlEncode(meulage.Loc_ligne) +
+                        "&numligne=" + WebUtility.UrlEncode(meulage.Loc_numligne) +
+                        "&voie=" + WebUtility.UrlEncode(meulage.Loc_voie) +
+                        "&file=" + WebUtility.UrlEncode(meulage.Loc_file) +
+                        "&pk=" + WebUtility.UrlEncode(meulage.Loc_pk);
                 Byte[] sdata = Encoding.UTF8.GetBytes(result);
                 try
                 {
