@@ -11,6 +11,14 @@ namespace Xamarin.Essentials
     public static class MainThread
     {
         public static void BeginInvokeOnMainThread(Action action) => action();
+
+        public static Task InvokeOnMainThreadAsync(Action action)
+        {
+            action();
+            return Task.CompletedTask;
+        }
+
+        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => funcTask();
     }
 
     public static class VersionTracking

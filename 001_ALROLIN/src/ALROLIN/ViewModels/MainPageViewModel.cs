@@ -193,6 +193,7 @@ namespace ALROLIN.ViewModels
 			catch (Exception ex1)
 			{
 				UserDialogs.Instance.HideLoading();
+				await App.Current.MainPage.DisplayAlert("Erreur !", ex1.Message, "OK");
 			}
 			CloseFlash_Execute();
 		}
@@ -314,6 +315,7 @@ namespace ALROLIN.ViewModels
 					catch (Exception ex1)
 					{
 						UserDialogs.Instance.HideLoading();
+						await App.Current.MainPage.DisplayAlert("Erreur !", ex1.Message, "OK");
 					}
 					break;
 				case "M":
@@ -326,6 +328,7 @@ namespace ALROLIN.ViewModels
 					catch (Exception ex1)
 					{
 						UserDialogs.Instance.HideLoading();
+						await App.Current.MainPage.DisplayAlert("Erreur !", ex1.Message, "OK");
 					}
 					break;
 				default:
@@ -336,7 +339,7 @@ namespace ALROLIN.ViewModels
 
 		public override async void OnNavigatedTo(INavigationParameters parameters)
 		{
-			await Task.Run(() => {
+			await MainThread.InvokeOnMainThreadAsync(() => {
 				UserDialogs.Instance.ShowLoading();
 
 				TextFilter = "";
@@ -352,7 +355,7 @@ namespace ALROLIN.ViewModels
 
 		public async Task fillDataMain()
 		{
-			await Task.Run(async () =>
+			await MainThread.InvokeOnMainThreadAsync(async () =>
 			{
 				try
 				{
@@ -510,8 +513,9 @@ namespace ALROLIN.ViewModels
 				}
 				;
 			}
-			catch
+			catch (Exception ex)
 			{
+				await App.Current.MainPage.DisplayAlert("Erreur !", ex.Message, "OK");
 			}
 		}
 	}

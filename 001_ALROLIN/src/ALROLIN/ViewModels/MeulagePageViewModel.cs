@@ -149,8 +149,9 @@ namespace ALROLIN.ViewModels
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await Application.Current.MainPage.DisplayAlert("Erreur !", ex.Message, "OK");
             }
         }
 
@@ -176,50 +177,58 @@ namespace ALROLIN.ViewModels
 
         public override async void OnNavigatedTo(INavigationParameters parameters)
         {
-            await Task.Run(() =>
+            try
             {
-                App.ControlValid = false;
-                ListOfChantier = new ObservableCollection<ChantierSQL>(ALROLIN_Client.db.Table<ChantierSQL>().Where(x => x.Cloture == false).Select(x => { return x; }).ToList());
-
-                curindex = parameters.GetValue<int>("curindex");
-                if (curindex < 0)
+                await MainThread.InvokeOnMainThreadAsync(() =>
                 {
+                    App.ControlValid = false;
+                    ListOfChantier = new ObservableCollection<ChantierSQL>(ALROLIN_Client.db.Table<ChantierSQL>().Where(x => x.Cloture == false).Select(x => { return x; }).ToList());
 
-                    // Création d'un Nouveau Meulage
-                    Meulage = new MeulageSQL { uuid = Guid.NewGuid().ToString(), Date_meulage = DateTime.Now };
-
-                    if (parameters.ContainsKey("curindexSoudure"))
+                    curindex = parameters.GetValue<int>("curindex");
+                    if (curindex < 0)
                     {
-                        var curindexSoudure = parameters.GetValue<int>("curindexSoudure");
-                        Meulage.LinkSoudureMeulage(curindexSoudure);
-                    }
 
-                    ChantierSelect = ListOfChantier.Where(chantier => chantier.Id == Meulage.Par_chantier_id).FirstOrDefault();
-                    Meulage.User_id = ALROLIN_Client.user_id;
-                    Meulage.User_name = ALROLIN_Client.user_name;
-                    Meulage.Identification_soudure = ALROLIN_Client.Get_CurrentUser().Poincon;
-                }
-                else
-                {
+                        // Création d'un Nouveau Meulage
+                        Meulage = new MeulageSQL { uuid = Guid.NewGuid().ToString(), Date_meulage = DateTime.Now };
 
-                    // Modification d'un enregistrement
-                    var search = ALROLIN_Client.db.Table<MeulageSQL>().Where(s => s.Id == curindex);
-                    if (search.Count() > 0)
-                    {
-                        Meulage = search.First();
-                        if (Meulage.Par_chantier_id != 0)
+                        if (parameters.ContainsKey("curindexSoudure"))
                         {
-                            ChantierSelect = ListOfChantier.Where(chantier => chantier.Id == Meulage.Par_chantier_id).FirstOrDefault();
+                            var curindexSoudure = parameters.GetValue<int>("curindexSoudure");
+                            Meulage.LinkSoudureMeulage(curindexSoudure);
                         }
-                        Photo = DataIOHelper.get_photo(Meulage.uuid);
+
+                        ChantierSelect = ListOfChantier.Where(chantier => chantier.Id == Meulage.Par_chantier_id).FirstOrDefault();
+                        Meulage.User_id = ALROLIN_Client.user_id;
+                        Meulage.User_name = ALROLIN_Client.user_name;
+                        Meulage.Identification_soudure = ALROLIN_Client.Get_CurrentUser().Poincon;
                     }
-                }
+                    else
+                    {
+
+                        // Modification d'un enregistrement
+                        var search = ALROLIN_Client.db.Table<MeulageSQL>().Where(s => s.Id == curindex);
+                        if (search.Count() > 0)
+                        {
+                            Meulage = search.First();
+                            if (Meulage.Par_chantier_id != 0)
+                            {
+                                ChantierSelect = ListOfChantier.Where(chantier => chantier.Id == Meulage.Par_chantier_id).FirstOrDefault();
+                            }
+                            Photo = DataIOHelper.get_photo(Meulage.uuid);
+                        }
+                    }
 
 
-                Title = String.Format("M - {0}", Meulage.User_name);
+                    Title = String.Format("M - {0}", Meulage.User_name);
+                    UserDialogs.Instance.HideLoading();
+
+                });
+            }
+            catch (Exception ex)
+            {
                 UserDialogs.Instance.HideLoading();
-
-            });
+                await Application.Current.MainPage.DisplayAlert("Erreur !", ex.Message, "OK");
+            }
         }
 
     }

@@ -195,8 +195,9 @@ namespace ALROLIN.ViewModels
                     Close_Execute();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await Application.Current.MainPage.DisplayAlert("Erreur !", ex.Message, "OK");
             }
         }
 
@@ -204,58 +205,66 @@ namespace ALROLIN.ViewModels
         public override async void OnNavigatedTo(INavigationParameters parameters)
         {
 
-            await Task.Run(() =>
+            try
             {
-                App.ControlValid = false;
-                ListOfChantier = new ObservableCollection<ChantierSQL>(ALROLIN_Client.db.Table<ChantierSQL>().Where(x => x.Cloture == false).Select(x => { return x; }).ToList());
-                curindex = parameters.GetValue<int>("curindex");
-
-                if (curindex < 0)
+                await MainThread.InvokeOnMainThreadAsync(() =>
                 {
-                    // Création d'une Nouvelle Soudure
-                    Soudure = new SoudureSQL { uuid = Guid.NewGuid().ToString(), Date_soudure = DateTime.Now };
-                    Soudure.Mode_soudage = parameters.GetValue<string>("mode_soudage");
-                    Soudure.User_id = ALROLIN_Client.user_id;
+                    App.ControlValid = false;
+                    ListOfChantier = new ObservableCollection<ChantierSQL>(ALROLIN_Client.db.Table<ChantierSQL>().Where(x => x.Cloture == false).Select(x => { return x; }).ToList());
+                    curindex = parameters.GetValue<int>("curindex");
+
+                    if (curindex < 0)
+                    {
+                        // Création d'une Nouvelle Soudure
+                        Soudure = new SoudureSQL { uuid = Guid.NewGuid().ToString(), Date_soudure = DateTime.Now };
+                        Soudure.Mode_soudage = parameters.GetValue<string>("mode_soudage");
+                        Soudure.User_id = ALROLIN_Client.user_id;
+                        Soudure.User_name = ALROLIN_Client.user_name;
+                        Soudure.Identification_soudure = ALROLIN_Client.Get_CurrentUser().Poincon;
+                        if (Soudure.Mode_soudage == "SA")
+                        {
+                            string dma = parameters.GetValue<string>("datamatrix");
+                            if (!String.IsNullOrEmpty(dma))
+                            {
+                                IdentificationCharge = App.DecodeDataMatrix.DecryptDataMatrix(dma);
+                                Soudure.Charge = dma;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        // Modification d'un enregistrement
+                        var search = ALROLIN_Client.db.Table<SoudureSQL>().Where(s => s.Id == curindex);
+                        if (search.Count() > 0)
+                        {
+                            Soudure = search.First();
+
+                            if (Soudure.Par_chantier_id != 0)
+                            {
+                                ChantierSelect = ListOfChantier.Where(chantier => chantier.Id == Soudure.Par_chantier_id).FirstOrDefault();
+                            }
+                            Photo = DataIOHelper.get_photo(Soudure.uuid);
+                        }
+                    }
+                    if (Soudure.Charge != "")
+                    {
+                        IdentificationCharge = App.DecodeDataMatrix.DecryptDataMatrix(Soudure.Charge);
+                    }
+                    if (Soudure.Moule != "")
+                    {
+                        IdentificationMoule = App.DecodeDataMatrix.DecryptDataMatrix(Soudure.Moule);
+                    }
                     Soudure.User_name = ALROLIN_Client.user_name;
-                    Soudure.Identification_soudure = ALROLIN_Client.Get_CurrentUser().Poincon;
-                    if (Soudure.Mode_soudage == "SA")
-                    {
-                        string dma = parameters.GetValue<string>("datamatrix");
-                        if (!String.IsNullOrEmpty(dma))
-                        {
-                            IdentificationCharge = App.DecodeDataMatrix.DecryptDataMatrix(dma);
-                            Soudure.Charge = dma;
-                        }
-                    }
-                }
-                else
-                {
-                    // Modification d'un enregistrement
-                    var search = ALROLIN_Client.db.Table<SoudureSQL>().Where(s => s.Id == curindex);
-                    if (search.Count() > 0)
-                    {
-                        Soudure = search.First();
+                    Title = String.Format("{0} - {1}", Soudure.Mode_soudage, Soudure.User_name);
+                    UserDialogs.Instance.HideLoading();
 
-                        if (Soudure.Par_chantier_id != 0)
-                        {
-                            ChantierSelect = ListOfChantier.Where(chantier => chantier.Id == Soudure.Par_chantier_id).FirstOrDefault();
-                        }
-                        Photo = DataIOHelper.get_photo(Soudure.uuid);
-                    }
-                }
-                if (Soudure.Charge != "")
-                {
-                    IdentificationCharge = App.DecodeDataMatrix.DecryptDataMatrix(Soudure.Charge);
-                }
-                if (Soudure.Moule != "")
-                {
-                    IdentificationMoule = App.DecodeDataMatrix.DecryptDataMatrix(Soudure.Moule);
-                }
-                Soudure.User_name = ALROLIN_Client.user_name;
-                Title = String.Format("{0} - {1}", Soudure.Mode_soudage, Soudure.User_name);
+                });
+            }
+            catch (Exception ex)
+            {
                 UserDialogs.Instance.HideLoading();
-
-            });
+                await Application.Current.MainPage.DisplayAlert("Erreur !", ex.Message, "OK");
+            }
         }
 
         private async void FlashCode_Execute(string obj)
@@ -296,7 +305,10 @@ namespace ALROLIN.ViewModels
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                await Application.Current.MainPage.DisplayAlert("Erreur !", ex.Message, "OK");
+            }
         }
 
 
