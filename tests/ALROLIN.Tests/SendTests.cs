@@ -28,7 +28,7 @@ namespace ALROLIN.Tests
             ALROLIN_Client.db.Insert(new SoudureSQL { uuid = "s1", Mode_soudage = "SE", NumSE = "SE-4", Par_chantier_id = 1, Par_chantier = "C101", Loc_pk = "12+300", User_id = 1 });
             DataIOHelper.Write_photo("s1", photo);
             ALROLIN_Client.db.Insert(new SoudureSQL { uuid = "s2", Mode_soudage = "SA", Charge = IdentificationProduitTests.Label(), Par_chantier_id = 2, Par_chantier = "C102", Loc_pk = "40+100", User_id = 1 });
-            ALROLIN_Client.db.Insert(new MeulageSQL { uuid = "m1", Date_meulage = DateTime.Now, Profil_pointu = "3", Par_chantier_id = 2, Par_chantier = "C102", Loc_voie = "V2", User_id = 1 });
+            ALROLIN_Client.db.Insert(new MeulageSQL { uuid = "m1", Date_meulage = DateTime.Now, Profil_pointu = "0.3", Par_chantier_id = 2, Par_chantier = "C102", Loc_voie = "V2", User_id = 1 });
 
             main.SendSoudureMoulage.Execute();
             TestApp.WaitFor(() => main.UserMessage == "Vous êtes à jour", "the operations sent");
@@ -39,7 +39,7 @@ namespace ALROLIN.Tests
             Assert.Equal(IdentificationProduitTests.Label(), soudures[1]["soudure[charge]"]);
             Assert.Equal(photo, File.ReadAllBytes(Path.Combine(server.Received, soudures[0]["soudure[photo]"])));
             var meulage = Received(server, "meulages").Single();
-            Assert.Equal(("2", "V2", "3"), (meulage["chantier_id"], meulage["voie"], meulage["meulage[profil_pointu]"]));
+            Assert.Equal(("2", "V2", "0.3"), (meulage["chantier_id"], meulage["voie"], meulage["meulage[profil_pointu]"]));
 
             main.FilterAll = false;
             main.FilterSent = true;

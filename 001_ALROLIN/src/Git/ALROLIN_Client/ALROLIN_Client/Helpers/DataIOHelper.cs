@@ -5,6 +5,7 @@ using RestSharp;
 using SQLite;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -556,7 +557,7 @@ namespace ALROLIN.Helpers
             request.AddParameter("meulage[profil_e1]", meulage.Profil_e1, true);
             request.AddParameter("meulage[profil_e2]", meulage.Profil_e2, true);
             request.AddParameter("meulage[profil_longueur_meulage]", meulage.Profil_longueur_meulage, true);
-            if (int.Parse(meulage.Profil_pointu) >= 0)
+            if (double.Parse(meulage.Profil_pointu, CultureInfo.InvariantCulture) >= 0)
                 request.AddParameter("meulage[profil_pointu]", meulage.Profil_pointu, true);
             request.AddParameter("meulage[trace_entrante]", meulage.Trace_entrante, true);
             request.AddParameter("meulage[trace_longueur_meulage]", meulage.Trace_longueur_meulage, true);
@@ -614,7 +615,7 @@ namespace ALROLIN.Helpers
                         "&meulage[profil_e1]=" + WebUtility.UrlEncode(meulage.Profil_e1) +
                         "&meulage[profil_e2]=" + WebUtility.UrlEncode(meulage.Profil_e2) +
                         "&meulage[profil_longueur_meulage]=" + WebUtility.UrlEncode(meulage.Profil_longueur_meulage) +
-                        (int.Parse(meulage.Profil_pointu) >= 0 ? "&meulage[profil_pointu]=" + WebUtility.UrlEncode(meulage.Profil_pointu) : "") +
+                        (double.Parse(meulage.Profil_pointu, CultureInfo.InvariantCulture) >= 0 ? "&meulage[profil_pointu]=" + WebUtility.UrlEncode(meulage.Profil_pointu) : "") +
                         "&meulage[trace_entrante]=" + WebUtility.UrlEncode(meulage.Trace_entrante) +
                         "&meulage[trace_longueur_meulage]=" + WebUtility.UrlEncode(meulage.Trace_longueur_meulage) +
                         "&meulage[trace_sortante]=" + WebUtility.UrlEncode(meulage.Trace_sortante) +
