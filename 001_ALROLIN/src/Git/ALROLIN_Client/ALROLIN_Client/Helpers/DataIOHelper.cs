@@ -299,10 +299,10 @@ namespace ALROLIN.Helpers
 
         public async static Task<Boolean> ReadInetDataUsersAsync()
         {
+            var uri = CreateUrl("users/index2json", ID_ALL);
             String jsonresp;
             using (var client = new HttpClient())
             {
-                var uri = CreateUrl("users/index2json", ID_ALL);
                 var response = await client.GetAsync(uri);
                 if (!response.IsSuccessStatusCode)
                     return false;
@@ -336,10 +336,10 @@ namespace ALROLIN.Helpers
 
         public async static Task<Boolean> ReadInetDataChantiersAsync()
         {
+            var uri = CreateUrl("chantiers/index2json", ID_ALL);
             String jsonresp;
             using (var client = new HttpClient())
             {
-                var uri = CreateUrl("chantiers/index2json", ID_ALL);
                 var response = await client.GetAsync(uri);
                 if (!response.IsSuccessStatusCode)
                     return false;
