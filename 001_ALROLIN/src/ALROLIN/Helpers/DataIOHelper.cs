@@ -507,7 +507,6 @@ namespace ALROLIN.Helpers
                         "&voie=" + WebUtility.UrlEncode(soudure.Loc_voie) +
                         "&file=" + WebUtility.UrlEncode(soudure.Loc_file) +
                         "&pk=" + WebUtility.UrlEncode(soudure.Loc_pk);
-                Byte[] sdata = Encoding.UTF8.GetBytes(result);
                 try
                 {
                     HttpClientHandler httpClientHandler = new HttpClientHandler()
@@ -637,7 +636,6 @@ namespace ALROLIN.Helpers
                         "&voie=" + WebUtility.UrlEncode(meulage.Loc_voie) +
                         "&file=" + WebUtility.UrlEncode(meulage.Loc_file) +
                         "&pk=" + WebUtility.UrlEncode(meulage.Loc_pk);
-                Byte[] sdata = Encoding.UTF8.GetBytes(result);
                 try
                 {
                     HttpClientHandler httpClientHandler = new HttpClientHandler()

@@ -10,11 +10,11 @@ namespace ALROLIN.Helpers
 
         public void DownloadImages()
         {
-            DownloadImageFile(ALROLIN_Client.serverurl + "images/Soudure_Profils.png", Path.Combine(ALROLIN_Client.datadir, "Soudure_Profils.png"));
-            DownloadImageFile(ALROLIN_Client.serverurl + "images/Soudure_Nuances.png", Path.Combine(ALROLIN_Client.datadir, "Soudure_Nuances.png"));
-            DownloadImageFile(ALROLIN_Client.serverurl + "images/Identification.png", Path.Combine(ALROLIN_Client.datadir, "Identification.png"));
-            DownloadImageFile(ALROLIN_Client.serverurl + "images/Procedes.png", Path.Combine(ALROLIN_Client.datadir, "Procedes.png"));
-            DownloadImageFile(ALROLIN_Client.serverurl + "images/Defauts_metalo.png", Path.Combine(ALROLIN_Client.datadir, "Defauts_metalo.png"));
+            DownloadImageFile(ALROLIN_Client.serverurl + DataIOHelper.PATH_IMAGE_PROFILS, Path.Combine(ALROLIN_Client.datadir, DataIOHelper.FILE_IMAGE_PROFILS));
+            DownloadImageFile(ALROLIN_Client.serverurl + DataIOHelper.PATH_IMAGE_NUANCES, Path.Combine(ALROLIN_Client.datadir, DataIOHelper.FILE_IMAGE_NUANCES));
+            DownloadImageFile(ALROLIN_Client.serverurl + DataIOHelper.PATH_IMAGE_IDENTIFICATION, Path.Combine(ALROLIN_Client.datadir, DataIOHelper.FILE_IMAGE_IDENTIFICATION));
+            DownloadImageFile(ALROLIN_Client.serverurl + DataIOHelper.PATH_IMAGE_PROCEDES, Path.Combine(ALROLIN_Client.datadir, DataIOHelper.FILE_IMAGE_PROCEDES));
+            DownloadImageFile(ALROLIN_Client.serverurl + DataIOHelper.PATH_IMAGE_DEFAUTS, Path.Combine(ALROLIN_Client.datadir, DataIOHelper.FILE_IMAGE_DEFAUTS));
         }
 
         public  bool DownloadImageFile(string uri, string fileName)

@@ -398,7 +398,7 @@ namespace ALROLIN.Models
                 Loc_ligne = s.Loc_ligne;
                 Loc_numligne = s.Loc_numligne;
                 Loc_file = s.Loc_file;
-                Par_localization = s.Par_localization; ;
+                Par_localization = s.Par_localization;
                 Horaire_debut = s.Horaire_debut;
                 Horaire_fin = s.Horaire_fin;
                 Heurepriseposte = s.Heurepriseposte;

@@ -236,7 +236,6 @@ namespace ALROLIN.ViewModels
 					default:
 						break;
 				}
-				;
 			}
 			catch (Exception ex)
 			{
@@ -334,7 +333,6 @@ namespace ALROLIN.ViewModels
 				default:
 					break;
 			}
-			;
 		}
 
 		public override async void OnNavigatedTo(INavigationParameters parameters)
@@ -462,7 +460,6 @@ namespace ALROLIN.ViewModels
 						}
 						SoudureMeulages = new ObservableCollection<ItemsSoudureMeulage>(itemsL.OrderByDescending(x => x.DateOperation).ToList());
 					}
-					;
 				}
 				catch (Exception ex1)
 				{
@@ -491,7 +488,6 @@ namespace ALROLIN.ViewModels
 				result = await scanner.Scan();
 				if (result != null)
 				{
-					result.BarcodeFormat.ToString();
 					switch (result.BarcodeFormat.ToString())
 					{
 						case "QR_CODE":
@@ -511,7 +507,6 @@ namespace ALROLIN.ViewModels
 					}
 
 				}
-				;
 			}
 			catch (Exception ex)
 			{

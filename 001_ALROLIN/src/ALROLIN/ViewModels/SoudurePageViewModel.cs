@@ -210,7 +210,7 @@ namespace ALROLIN.ViewModels
                 await MainThread.InvokeOnMainThreadAsync(() =>
                 {
                     App.ControlValid = false;
-                    ListOfChantier = new ObservableCollection<ChantierSQL>(ALROLIN_Client.db.Table<ChantierSQL>().Where(x => x.Cloture == false).Select(x => { return x; }).ToList());
+                    ListOfChantier = new ObservableCollection<ChantierSQL>(ALROLIN_Client.db.Table<ChantierSQL>().Where(x => x.Cloture == false).ToList());
                     curindex = parameters.GetValue<int>("curindex");
 
                     if (curindex < 0)
@@ -277,7 +277,6 @@ namespace ALROLIN.ViewModels
 
                 if (result != null)
                 {
-                    result.BarcodeFormat.ToString();
                     switch (obj)
                     {
                         case "charge":
